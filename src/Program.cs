@@ -76,10 +76,8 @@ namespace RW52125
             // Backslashes and single quotes are escaped so the name stays inside the WQL string
             // literal.
             string escapedName = (programName ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", escapedName));
-
-            ManagementObjectCollection objCol = (ManagementObjectCollection)searcher.Get();
-
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", escapedName)))
+            using (ManagementObjectCollection objCol = (ManagementObjectCollection)searcher.Get())
             foreach (ManagementObject mObj in objCol)
             {
                 try
@@ -87,8 +85,8 @@ namespace RW52125
                     // Only an exact name match is uninstalled.
                     if (mObj["Name"].ToString() == programName)
                     {
-                        var result = (bool)mObj.InvokeMethod("Uninstall", null);
-                        if (!result)
+                        var result = (uint)mObj.InvokeMethod("Uninstall", null);
+                        if (result == 0)
                         {
                             return;
                         }
@@ -96,8 +94,9 @@ namespace RW52125
                             throw new Exception("Unable to uninstall a targeted component of WIN-911");
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.Error.WriteLine(ex.Message);
                     return;
                 }
             }

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : ComponentModel.Component
     {
         private static readonly string[] _UninstallPaths = { "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", "SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall" };
         private string _szQuery;
@@ -38,8 +38,9 @@ namespace System.Management
             return products;
         }
     }
-    public class ManagementObjectCollection : List<ManagementObject>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
     {
+        public void Dispose() { }
     }
     public class ManagementObject
     {
@@ -57,8 +58,8 @@ namespace System.Management
             {
                 uninstall.DeleteSubKeyTree(_szEntry);
             }
-            // Win32_Product's Uninstall reports success as false here, as Program reads it.
-            return false;
+            // Win32_Product's Uninstall returns 0 on success.
+            return 0u;
         }
     }
 }
