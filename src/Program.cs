@@ -77,7 +77,7 @@ namespace RW52125
             // literal.
             string escapedName = (programName ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", escapedName)))
-            using (ManagementObjectCollection objCol = (ManagementObjectCollection)searcher.Get())
+            using (ManagementObjectCollection objCol = searcher.Get())
             foreach (ManagementObject mObj in objCol)
             {
                 try
