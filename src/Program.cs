@@ -45,8 +45,7 @@ namespace RW52125
         }
         public static void KillProcess(string name)
         {
-            System.Diagnostics.Process[] procs = System.Diagnostics.Process.GetProcessesByName(name);
-            foreach (System.Diagnostics.Process proc in procs)
+            foreach (System.Diagnostics.Process proc in System.Diagnostics.Process.GetProcessesByName(name))
             {
                 proc.Kill();
                 // Waits for each process to exit so none is still running when removal starts.
@@ -85,8 +84,7 @@ namespace RW52125
                     // Only an exact name match is uninstalled.
                     if (mObj["Name"].ToString() == programName)
                     {
-                        var result = (uint)mObj.InvokeMethod("Uninstall", null);
-                        if (result == 0)
+                        if ((uint)mObj.InvokeMethod("Uninstall", null) == 0)
                         {
                             return;
                         }
